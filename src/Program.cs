@@ -86,9 +86,9 @@ internal sealed class GuideWindow : Form {
     // If no usable App Paths entry exists, standard install folders are tried, including the
     // per-user LocalApplicationData location.
     if (path == null) {
-      var folder = exe == "msedge.exe" ? @"Microsoft\Edge\Application\msedge.exe" : @"Google\Chrome\Application\chrome.exe";
+      var relativePath = exe == "msedge.exe" ? @"Microsoft\Edge\Application\msedge.exe" : @"Google\Chrome\Application\chrome.exe";
       foreach (var root in new[] { Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) }) {
-        if (File.Exists(Path.Combine(root, folder))) { path = Path.Combine(root, folder); break; }
+        if (File.Exists(Path.Combine(root, relativePath))) { path = Path.Combine(root, relativePath); break; }
       }
     }
     // When no executable is found, the address is shown instead so the user can type it into the
