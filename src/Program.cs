@@ -95,8 +95,7 @@ internal sealed class GuideWindow : Form {
     // browser manually.
     if (path == null) { status.Text = "未找到该浏览器。请打开对应浏览器并在地址栏输入 " + address; return; }
     try {
-      var info = new ProcessStartInfo(path, address) { UseShellExecute = true };
-      Process.Start(info);
+      Process.Start(new ProcessStartInfo(path, address) { UseShellExecute = true });
       // A successful Process.Start does not show that the browser opened the extensions page, so
       // the message asks the user to check.
       status.Text = "已尝试打开管理页。若未跳转，请在浏览器地址栏输入 " + address;
